@@ -1,0 +1,14 @@
+namespace MelleDor.ClassParty
+{
+    public class DownloadFile
+    {
+        public string FileName { get; set; }
+        public string DownloadUrl { get; set; }
+        /// <summary>
+        /// If the Path is empty, the file will be downloaded in the root directory.
+        /// </summary>
+        public string Path { get; set; }
+
+
+    }
+}

@@ -1,0 +1,19 @@
+using Newtonsoft.Json;
+
+namespace MelleDor.ClassParty
+{
+    public class PatchNote
+    {
+        [JsonProperty("topic_id")]
+        public int TopicId { get; set; }
+
+        [JsonProperty("topic_title")]
+        public string TopicTitle { get; set; }
+
+        [JsonProperty("post_text")]
+        public string PostText { get; set; }
+
+        [JsonProperty("topic_time")]
+        public long TopicTime { get; set; }
+    }
+}
