@@ -12,7 +12,6 @@ using System.Net;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;
-using MelleDor.Models;
 using MelleDor.logic;
 using System.Windows.Forms;
 
