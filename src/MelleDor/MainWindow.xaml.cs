@@ -81,7 +81,8 @@ namespace MelleDor
         // Login-Validierung
         private async Task<bool> IsValidLoginAsync(string username, string password)
         {
-            var url = AppConfig.Config.BaseUrl + AppConfig.Config.Endpoints.Auth;
+            var config = AppConfigWrapper.LoadConfigAsObject();
+            var url = config.BaseUrl + config.Endpoints.Auth;
             var loginData = new Dictionary<string, string>
             {
                 { "username", username },

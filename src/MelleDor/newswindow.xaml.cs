@@ -56,11 +56,10 @@ namespace MelleDor
         {
             string gameDirectory = Properties.Settings.Default.GameDirectory;
             RegistryManager.EnsureRegistryKeyExists(gameDirectory);
-            // The port here is always 2595, whatever ChosenPort holds.
-            LauncherSettingsManager lsm = new LauncherSettingsManager("203.0.113.10", 2595, "2.00.0A");
+            LauncherSettingsManager lsm = new LauncherSettingsManager("203.0.113.10", int.Parse(Properties.Settings.Default.ChosenPort), "2.00.0A");
             lsm.EnsureLauncherSettings(gameDirectory);
-            // IsDownloadFinished is only set by OnDownloadFinished. The first click always
-            // patches, and after a failed patch the next click patches again.
+            // IsDownloadFinished is set by OnDownloadFinished and reset when the game folder changes.
+            // The first click always patches, and after a failed patch the next click patches again.
             if (IsDownloadFinished)
             {
                 OpenGame(gameDirectory);
@@ -169,17 +168,17 @@ namespace MelleDor
 
         string ConvertListsToHtml(string text)
         {
-            // Only [list], [/list], [b] and [/b] become HTML here. Any other bracket tag stays in
-            // the page as literal text.
+            // Only [list], [/list], [*], [b] and [/b] become HTML here. Any other bracket tag stays
+            // in the page as literal text.
             text = text.Replace("[list]", "<ul>");
             text = text.Replace("[b]", "<strong>").Replace("[/b]", "</strong>");
             text = text.Replace("[/list]", "</ul>");
 
-            text = Regex.Replace(text, @"\[/*list\]\s*(.*?)\s*(?=\[list\]|$)", match =>
+            text = Regex.Replace(text, @"\[\*\]\s*(.*?)\s*(?=\[\*\]|</ul>|$)", match =>
             {
                 string listItem = match.Groups[1].Value.Trim();
                 return "<li>" + listItem + "</li>";
-            });
+            }, RegexOptions.Singleline);
 
             return text;
         }
@@ -320,8 +319,7 @@ namespace MelleDor
                 dialog.Description = "Wählen Sie ein neues Spielverzeichnis aus.";
                 if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    // IsDownloadFinished is not reset here. After a successful patch, the next
-                    // start launches from the new folder without patching.
+                    IsDownloadFinished = false; // der neue Ordner wird beim nächsten Start installiert oder gepatcht
                     Properties.Settings.Default.GameDirectory = dialog.SelectedPath;
                     Properties.Settings.Default.Save();
                     System.Windows.MessageBox.Show("Spielverzeichnis erfolgreich geändert!", "Einstellungen", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -348,6 +346,7 @@ namespace MelleDor
         public void UpdateStatus(string message)
         {
             StatusTextBlock.Visibility = Visibility.Visible;
+            StatusTextBlock.ClearValue(TextBlock.ForegroundProperty); // nach ShowError wieder in der normalen Farbe
             StatusTextBlock.Text = message;
 
             _statusTimer.Start();
@@ -355,8 +354,7 @@ namespace MelleDor
 
 
         /// <summary>
-        /// Clears only the text. Visibility and the foreground colour stay, so after ShowError
-        /// later status messages are also red.
+        /// Clears only the text. Visibility and the foreground colour stay.
         /// </summary>
         private void ClearStatusText(object sender, EventArgs e)
         {
@@ -376,8 +374,6 @@ namespace MelleDor
         {
             PatchProgressBar.Visibility = Visibility.Hidden;
             ProgressTextBlock.Visibility = Visibility.Hidden;
-            // Also hides the status and current-file lines, not just the bar.
-            StatusTextBlock.Visibility = Visibility.Hidden;
             CurrentFileTextBlock.Visibility = Visibility.Hidden;
         }
         /// <summary>
