@@ -75,13 +75,11 @@ namespace MelleDor.logic
             {
                 _newsWindow.UpdateStatus("Das Spiel ist bereits installiert. Patchvorgang wird gestartet.");
                 StartPatch(gameDirectory);
-                _newsWindow.HideProgressBar();
             }
             else
             {
                 _newsWindow.UpdateStatus("Das Spiel wird heruntergeladen und installiert.");
                 StartDownload(gameDirectory);
-                _newsWindow.OpenGame(gameDirectory);
             }
         }
 
