@@ -10,7 +10,6 @@ namespace MelleDor.Tests
         {
             var encrypted = Crypter.Encrypt("geheim123");
 
-            Assert.StartsWith("1-", encrypted);
             Assert.Matches("^1-[0-9A-F]{18}$", encrypted);
             Assert.Equal("geheim123", Crypter.Decrypt(encrypted));
         }
