@@ -40,10 +40,20 @@ public class LauncherUpdater
                             var tempUpdatePath = Path.Combine(Path.GetTempPath(), "MelleDor_Update.exe");
                             var progressWindow = new ProgressWindow();
                             progressWindow.Show();
-                            await DownloadFileAsync(updateInfo.Url, tempUpdatePath, progressWindow);
-                            progressWindow.Close();
-                            ApplyUpdate();
-                            return true;
+                            bool downloaded;
+                            try
+                            {
+                                downloaded = await DownloadFileAsync(updateInfo.Url, tempUpdatePath, progressWindow);
+                            }
+                            finally
+                            {
+                                progressWindow.Close();
+                            }
+                            // Ohne vollständigen Download wird nichts ausgetauscht
+                            if (downloaded)
+                            {
+                                return ApplyUpdate();
+                            }
                         }
                     }
                 }
@@ -57,9 +67,9 @@ public class LauncherUpdater
         return false;
     }
 
-    public static void ApplyUpdate()
+    public static bool ApplyUpdate()
     {
-        Application.Current.Dispatcher.Invoke(() =>
+        return Application.Current.Dispatcher.Invoke(() =>
         {
             try
             {
@@ -76,7 +86,19 @@ public class LauncherUpdater
                 }
 
                 // Neue Datei von %Temp% in den Ursprungsordner verschieben
-                File.Move(tempUpdatePath, newVersionPath, true);
+                try
+                {
+                    File.Move(tempUpdatePath, newVersionPath, true);
+                }
+                catch
+                {
+                    // Sicherung zurückholen, sonst fehlt der Launcher
+                    if (File.Exists(backupPath))
+                    {
+                        File.Move(backupPath, newVersionPath, true);
+                    }
+                    throw;
+                }
 
                 var result = MessageBox.Show("Das Update wurde erfolgreich installiert.\n\nMöchten Sie den Launcher jetzt neu starten?", 
                     "Update abgeschlossen", MessageBoxButton.YesNo, MessageBoxImage.Information);
@@ -95,17 +117,19 @@ public class LauncherUpdater
                 {
                     MessageBox.Show("Sie können den Launcher später manuell starten.", "Hinweis", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Fehler beim Anwenden des Updates: " + ex.Message, "Update-Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
             }
         });
     }
 
 
     // Methode zum Download des Updates mit Fortschrittsanzeige
-    private static async Task DownloadFileAsync(string url, string outputPath, ProgressWindow progressWindow)
+    private static async Task<bool> DownloadFileAsync(string url, string outputPath, ProgressWindow progressWindow)
     {
         using (HttpClient client = new HttpClient())
         {
@@ -134,10 +158,12 @@ public class LauncherUpdater
                         }
                     }
                 }
+                return true;
             }
             else
             {
                 MessageBox.Show($"Download fehlgeschlagen: {response.StatusCode}", "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
             }
         }
     }
