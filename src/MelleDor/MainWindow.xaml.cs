@@ -60,7 +60,7 @@ namespace MelleDor
                 // Falls "Angemeldet bleiben" angehakt ist, Login-Daten speichern
                 if (RememberMeCheckBox.IsChecked == true)
                 {
-                    SaveLoginData(username, PasswordBox.Password); // Klartext Passwort speichern
+                    SaveLoginData(username, PasswordBox.Password); // Passwort wird geschützt gespeichert (Properties/Settings.cs)
                 }
                 else
                 {
