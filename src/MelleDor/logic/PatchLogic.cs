@@ -122,6 +122,7 @@ namespace MelleDor.logic
                     return;
                 }
 
+                int failedFiles = 0;
                 for (int i = 0; i < totalFiles; i++)
                 {
                     DownloadFile file = downloadFiles[i];
@@ -153,7 +154,13 @@ namespace MelleDor.logic
                     catch (Exception ex)
                     {
                         LogError($"Fehler beim Herunterladen von {downloadFiles[i].FileName}", ex);
+                        failedFiles++;
                     }
+                }
+
+                if (failedFiles > 0)
+                {
+                    throw new IOException($"{failedFiles} Datei(en) konnten nicht heruntergeladen werden.");
                 }
 
                 _newsWindow.UpdateStatus("Download-Vorgang abgeschlossen.");
@@ -338,6 +345,7 @@ namespace MelleDor.logic
                 }
 
                 int totalFiles = toolFiles.Count;
+                int failedFiles = 0;
 
                 for (int i = 0; i < totalFiles; i++)
                 {
@@ -370,7 +378,13 @@ namespace MelleDor.logic
                     catch (Exception ex)
                     {
                         LogError($"Fehler beim Herunterladen von {file.FileName}", ex);
+                        failedFiles++;
                     }
+                }
+
+                if (failedFiles > 0)
+                {
+                    throw new IOException($"{failedFiles} Datei(en) konnten nicht heruntergeladen werden.");
                 }
 
                 _newsWindow.UpdateStatus("Zusätzliche Tools erfolgreich heruntergeladen.");
