@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security;
 using MelleDor.logic;
 
 public class LauncherSettingsManager
@@ -34,9 +35,9 @@ public class LauncherSettingsManager
         var settingsContent = $@"<?xml version=""1.0"" encoding=""utf-8"" standalone=""yes""?>
 <settings close_on_launch=""False"" use_preview_package=""True"" auto_apply_updates=""True"" last_profile_name=""nebelreich"" driver_type=""0"">
     <profiles>
-        <profile name=""nebelreich"" cuo_path=""{cuoPath}"" username=""{username}"" password=""{encryptedPassword}"" 
+        <profile name=""nebelreich"" cuo_path=""{SecurityElement.Escape(cuoPath)}"" username=""{SecurityElement.Escape(username)}"" password=""{encryptedPassword}"" 
             server=""{_serverIp}"" port=""{_serverPort}"" charname="""" client_version=""{_clientVersion}"" uo_protocol=""0"" 
-            uopath=""{gameDirectory}"" server_type=""0"" last_server_index=""255"" last_server_name="""" debug=""False"" profiler=""False"" 
+            uopath=""{SecurityElement.Escape(gameDirectory)}"" server_type=""0"" last_server_index=""255"" last_server_name="""" debug=""False"" profiler=""False"" 
             save_account=""True"" skip_login_screen=""False"" autologin=""True"" reconnect=""False"" reconnect_time=""1000"" 
             has_music=""False"" high_dpi=""True"" use_verdata=""False"" music_volume=""50"" encryption_type=""1"" 
             force_driver=""0"" packet_log=""False"" args="""">
