@@ -1,4 +1,4 @@
-using MelleDor.ClassParty;
+using MelleDor.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
-using MelleDor.ClassParty;
 
 namespace MelleDor.logic
 {

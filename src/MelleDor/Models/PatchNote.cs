@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace MelleDor.ClassParty
+namespace MelleDor.Models
 {
     public class PatchNote
     {
