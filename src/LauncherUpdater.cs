@@ -73,9 +73,9 @@ public class LauncherUpdater
         {
             try
             {
-                var currentExecutablePath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+                var currentExecutableDirectory = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
                 var executableFileName = "MelleDor.exe";
-                var newVersionPath = Path.Combine(currentExecutablePath, executableFileName);
+                var newVersionPath = Path.Combine(currentExecutableDirectory, executableFileName);
                 var backupPath = newVersionPath + ".bak";
                 var tempUpdatePath = Path.Combine(Path.GetTempPath(), "MelleDor_Update.exe");
 

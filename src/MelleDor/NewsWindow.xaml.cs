@@ -91,7 +91,7 @@ namespace MelleDor
                     Dispatcher.Invoke(() => NewsBrowser.NavigateToString(htmlContent));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 
                 UpdateStatus("Fehler beim Laden der Nachrichten.");
@@ -109,13 +109,13 @@ namespace MelleDor
                 using (HttpClient client = new HttpClient())
                 {                    
                     client.DefaultRequestHeaders.AcceptCharset.Add(new System.Net.Http.Headers.StringWithQualityHeaderValue("utf-8"));
-                    string newsJson = await client.GetStringAsync(downloadUrl);
-                    string htmlContent = ConvertJsonToHtml(newsJson);
+                    string patchNotesJson = await client.GetStringAsync(downloadUrl);
+                    string htmlContent = ConvertJsonToHtml(patchNotesJson);
 
                     Dispatcher.Invoke(() => PatchNotesBrowser.NavigateToString(htmlContent));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 
                 UpdateStatus("Fehler beim Laden der Patchnotes.");
@@ -190,7 +190,7 @@ namespace MelleDor
             {
 
                 AppConfigModel appConfig = AppConfigWrapper.LoadConfigAsObject();
-                string regSettingsPath = Path.Combine(gameDirectory, "ClassicUOLauncher.exe");
+                string launcherExePath = Path.Combine(gameDirectory, "ClassicUOLauncher.exe");
                 // With no ClientName, the path is the game directory itself. File.Exists returns
                 // false for a directory, so this leads to the "not found" status.
                 string gameFilePath = Path.Combine(gameDirectory, appConfig.Other.ClientName ?? "");
@@ -214,24 +214,24 @@ namespace MelleDor
                             File.WriteAllText(sJsonPath, JsonConvert.SerializeObject(jsonFile, Newtonsoft.Json.Formatting.Indented));
                         }
 
-                        if (File.Exists(regSettingsPath)) 
+                        if (File.Exists(launcherExePath)) 
                         {
                             // With UseShellExecute set to true, CreateNoWindow has no effect. Only
                             // WindowStyle.Hidden hides the window.
-                            ProcessStartInfo startInfoR1 = new ProcessStartInfo();
-                            startInfoR1.FileName = regSettingsPath;
-                            startInfoR1.WorkingDirectory = gameDirectory;
-                            startInfoR1.CreateNoWindow = true; // Wichtig: Fenster nicht erstellen
-                            startInfoR1.UseShellExecute = true;
-                            startInfoR1.WindowStyle = ProcessWindowStyle.Hidden;
+                            ProcessStartInfo launcherStartInfo = new ProcessStartInfo();
+                            launcherStartInfo.FileName = launcherExePath;
+                            launcherStartInfo.WorkingDirectory = gameDirectory;
+                            launcherStartInfo.CreateNoWindow = true; // Wichtig: Fenster nicht erstellen
+                            launcherStartInfo.UseShellExecute = true;
+                            launcherStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-                            using (Process process1 = Process.Start(startInfoR1))
+                            using (Process launcherProcess = Process.Start(launcherStartInfo))
                             {
                                 // The helper gets at most one second before it is killed. The game
                                 // start then continues either way.
-                                if (!process1.WaitForExit(1000)) // Maximal 1 Sekunde warten
+                                if (!launcherProcess.WaitForExit(1000)) // Maximal 1 Sekunde warten
                                 {
-                                    process1.Kill(); // Falls es nicht rechtzeitig beendet, killen
+                                    launcherProcess.Kill(); // Falls es nicht rechtzeitig beendet, killen
                                 }
                             }
                         }
@@ -246,7 +246,7 @@ namespace MelleDor
                         // Starte die Anwendung
                         Process.Start(startInfo);
                     }
-                    catch (System.ComponentModel.Win32Exception ex)
+                    catch (System.ComponentModel.Win32Exception)
                     {
                         // Any Win32Exception from either Process.Start ends up here with the
                         // administrator message, including one from the helper launcher.

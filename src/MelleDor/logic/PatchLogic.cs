@@ -357,17 +357,17 @@ namespace MelleDor.logic
                             continue; // Überspringe diese Datei
                         }
 
-                        string filePath = Path.Combine(toolsDirectory, file.Path ?? string.Empty);
+                        string toolPath = Path.Combine(toolsDirectory, file.Path ?? string.Empty);
 
                         // Construct the full file path
-                        string toolFilePath = Path.Combine(filePath, file.FileName);
+                        string toolFilePath = Path.Combine(toolPath, file.FileName);
                         if (!IsInsideDirectory(toolsDirectory, toolFilePath))
                         {
                             throw new InvalidDataException($"Ungültiger Dateipfad in der Dateiliste: {toolFilePath}");
                         }
 
                         // Ensure the directory exists
-                        Directory.CreateDirectory(filePath);
+                        Directory.CreateDirectory(toolPath);
 
                         _newsWindow.UpdateCurrentFile(file.FileName);
 
